@@ -1,0 +1,7 @@
+using System;
+namespace WelteVio.connection {
+	public class ConnectFailedException : Exception {
+		public ConnectFailedException() : base() { }
+		public ConnectFailedException(string msg) : base(msg) { }
+	} // class
+} // namespace

@@ -1,0 +1,22 @@
+namespace WelteVio.encryption {
+	public class Encrypt {
+
+		private string key;
+
+		
+		public Encrypt(string key) {
+			this.key = key;
+		}// Encrypt()
+
+		public string EncryptString(string str) {
+			string newStr = "+OK ";
+
+			for(int loc = 0; loc < str.Length; loc++) {
+				newStr += (char)((int)str[loc] ^ (int)key[loc]);
+			} // for
+
+			return newStr;
+
+		} // EncryptString()
+	} // class
+} // namespace
