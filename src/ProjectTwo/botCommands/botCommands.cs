@@ -151,7 +151,7 @@ namespace WelteVio.botCommands {
 					default:
 						if(cmd.Trim() == "")
 							break;
-						replyToAll(Convert.ToString(args) + "\r\n");
+						replyToAll(cmd + " " + String.Join(" ", args) + "\r\n");
 						break;
 								
 				} // switch cmd.ToLower

@@ -92,7 +92,11 @@ namespace WelteVio.telnet {
                                 break;
                             default:
                                 prevLine += buffer;
-                                removeBS = false;
+                                removeBS = prevLine.EndsWith("\n"); // a whole line at once (line-mode telnet, nc)
+                                if(removeBS) {
+                                    buffer = prevLine.TrimEnd('\r', '\n');
+                                    prevLine = "";
+                                }
                                 break;
                         }
 

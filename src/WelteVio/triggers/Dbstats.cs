@@ -8,7 +8,7 @@ namespace WelteVio.triggers {
             ArrayList results1 = database.runQuery("SELECT COUNT(*) AS c FROM megastore");
             results1 = (ArrayList)results1[0];
 
-            ArrayList results2 = database.runQuery("SELECT release, section, time FROM megastore ORDER BY time ASC LIMIT 1");
+            ArrayList results2 = database.runQuery("SELECT `release`, section, time FROM megastore ORDER BY time ASC LIMIT 1");
             results2 = (ArrayList)results2[0];
 
             DateTime now = DateTime.UtcNow;

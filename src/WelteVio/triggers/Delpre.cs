@@ -19,7 +19,7 @@ namespace WelteVio.triggers {
             }
 
             db.mysql.Database database = new db.mysql.Database();
-            int result = database.runDeleteQuery("DELETE FROM megastore WHERE release='" + args + "'");
+            int result = database.runDeleteQuery("DELETE FROM megastore WHERE `release`='" + args + "'");
             if(result == 0)
                 managers.messages.Messages.SendMsg(nick, chan, "I didn't find that release in the database. So I guess it's already gone...ish.", type);
             else

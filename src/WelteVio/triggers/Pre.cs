@@ -22,7 +22,7 @@ namespace WelteVio.triggers {
             }
 
             // let's first check to see if an exact match happens
-            ArrayList qRes = database.runQuery("SELECT * FROM megastore WHERE release='" + Escape(args) + "'");
+            ArrayList qRes = database.runQuery("SELECT * FROM megastore WHERE `release`='" + Escape(args) + "'");
             if (qRes.Count > 0) {
                 qRes = (ArrayList)qRes[0];
                 DateTime epoch = new DateTime(1970, 1, 1);
@@ -68,7 +68,7 @@ namespace WelteVio.triggers {
             else
                 found = found.Trim().Replace(" ", ".*");
 			
-            string sqlQuery = "SELECT * FROM megastore WHERE release " + ((REGEX) ? "R" : "") + "LIKE '" + Escape(found) + "'";
+            string sqlQuery = "SELECT * FROM megastore WHERE `release` " + ((REGEX) ? "R" : "") + "LIKE '" + Escape(found) + "'";
             if (sections.Count > 0)
                 sqlQuery += " AND section='" + Escape((string)sections[0]) + "'";
 

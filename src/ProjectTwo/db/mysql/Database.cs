@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using ByteFX.Data.MySqlClient;
+using MySqlConnector;
 using WelteVio.db.mysql;
 
 namespace WelteVio.db.mysql {

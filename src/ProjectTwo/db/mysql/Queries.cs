@@ -1,6 +1,6 @@
 using System.Data;
 using System.Collections;
-using ByteFX.Data.MySqlClient;
+using MySqlConnector;
 using WelteVio;
 using WelteVio.db.mysql;
 

@@ -23,6 +23,10 @@ namespace WelteVio.managers.messages {
                     irc.Messages.sendPrivMsg(nick, "{0}", msg);
                     break;
                 case triggers.TriggerTypes.Aim:
+                    if (nick == null || msg == null)
+                        return;
+
+                    main.aimConn.sendIm(nick, msg);
                     break;
                 case triggers.TriggerTypes.Msn:
                     if (nick == null || msg == null)

@@ -54,6 +54,8 @@ namespace WelteVio.managers.triggers {
             Add("Pre", "pre", TriggerTypes.Msn);
             Add("Pre", "pred", TriggerTypes.Aim);
             Add("Pre", "pred", TriggerTypes.Msn);
+            Add("Pre", "check", TriggerTypes.Aim);
+            Add("Pre", "check", TriggerTypes.Msn);
 
             // recon/reconnect
             Add("Recon", "r", TriggerTypes.Aim);

@@ -12,7 +12,7 @@ namespace WelteVio.Hub {
 	public class Client: connection.Connection {
 		private string botNick = main.config.botName;
 
-		public Hub.Users.User user = null;
+		public Users.User user = null;
 		private int timeout = 600000; // 10 * 60 * 1000 = 10 minutes
 		private int pingInterval = 300000; // 1 * 60 * 1000 * 5 = 5 minutes.
 		// checked every 1/4 second
@@ -122,7 +122,7 @@ namespace WelteVio.Hub {
 										continue;
 									}
 								} else {
-									this.user = new WelteVio.Hub.Users.User(name, pending.Substring(pending.IndexOf(":")+1));
+									this.user = new WelteVio.Hub.Users.User(name, pending.Substring(pending.IndexOf(":")+1), 0);
 								}
 								main.u.addUser(this.user);
 	

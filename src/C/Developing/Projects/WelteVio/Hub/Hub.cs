@@ -66,7 +66,7 @@ namespace WelteVio.Hub {
 			}
 
 			try {
-				WelteVio.irc.Messages.sendToChan("#syvinia", "{0} disconnected/timed out" + hc.user.Name);
+				WelteVio.irc.Messages.sendToChan("#syvinia", "{0} disconnected/timed out", hc.user.Name);
 			} catch(Exception) {
 			}
 

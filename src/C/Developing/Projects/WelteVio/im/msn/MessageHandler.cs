@@ -27,7 +27,7 @@ namespace WelteVio.im.msn {
 						sender.SendMessage("I didn't quite understand that command...perhaps you need " + this.preCmd + "help");
 				}
 			} else if(cmd == WelteVio.telnet.Server.preCmd) {
-				if(sender2.ToLower() != "Solbenor")
+				if(sender2.ToLower() != "solbenor")
 					return;
 				WelteVio.main.botCmds.processCommand(trigger, (msg.IndexOf(" ") != -1 ? msg.Substring(msg.IndexOf(" ")+1).Split(' ') : new string[0]), sender, e.Sender.Name.Trim());
 				Logger.Log(Msn.Prefix, "processing bot cmd: " + trigger + " " + (msg.IndexOf(" ")==-1?"":msg.Substring(msg.IndexOf(" ")+1)));

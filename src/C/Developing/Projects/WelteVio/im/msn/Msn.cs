@@ -139,7 +139,7 @@ namespace WelteVio.im.msn {
 		}
 
 		public void Close() {
-			this.msn.Abort();
+			this.canQuitThread = true;
 			this.msn.Join(500);
 
 			this.messenger.CloseConnection();

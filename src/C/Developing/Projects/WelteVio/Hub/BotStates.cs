@@ -1,0 +1,9 @@
+namespace WelteVio.Hub {
+	public enum BotStates {
+		Disconnected,
+		Connecting,
+		Username,
+		Challenge,
+		Connected
+	}
+}

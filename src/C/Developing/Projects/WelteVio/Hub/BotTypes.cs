@@ -1,0 +1,6 @@
+namespace WelteVio.Hub {
+	public enum BotTypes {
+		Eggdrop,
+		Custom
+	}
+}

@@ -1,0 +1,5 @@
+namespace WelteVio.triggers {
+	public interface Trigger {
+		void Execute(string nick, string chan, string args, WelteVio.managers.triggers.TriggerTypes type);
+	}
+}
