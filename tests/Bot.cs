@@ -67,6 +67,10 @@ namespace WelteVio.Tests {
 			throw new Exception("connection closed before: " + text);
 		}
 
+		public bool Waiting(int ms) {
+			return client.Client.Poll(ms * 1000, SelectMode.SelectRead);
+		}
+
 		public string ReadLine() {
 			return reader.ReadLine();
 		}
@@ -122,6 +126,12 @@ namespace WelteVio.Tests {
 			try {
 				Msn.Accept().Expect("CHG NLN");
 				Aim.Accept().Expect("toc_signon WelteVio");
+				// the bot hooks its AIM handler up just after signing on: ask until it answers
+				for(int i = 0; i < 20; i++) {
+					Aim.Send("IM_IN:probe:F:hi");
+					if(Aim.Waiting(500)) break;
+				}
+				Aim.Expect("toc_send_im probe Hi, I'm WelteVio.");
 				Irc.Accept();
 				Registration = new string[] { Irc.ReadLine(), Irc.ReadLine(), Irc.ReadLine() };
 				WaitForLog("[TELNET] Server started");

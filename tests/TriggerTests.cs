@@ -106,18 +106,19 @@ namespace WelteVio.Tests {
 
 		[Fact]
 		public void BotCommandsOnlyFromTheMsnAdmin() {
-			Msn("mallory@test", ".say #syvinia not me", null);
+			Msn("mallory@test", ".say #syvinia not me from msn", null);
 			Msn("solbenor", ".say #syvinia hello from msn", "Said to #syvinia: hello from msn");
-			Assert.Equal("PRIVMSG #syvinia :hello from msn", bot.Irc.Expect("PRIVMSG #syvinia"));
+			Assert.Equal("PRIVMSG #syvinia :hello from msn", bot.Irc.Expect("from msn"));
 		}
 
 		[Fact]
 		public void AimTriggerAndAdminBotCommand() {
+			Bot.Sql("DELETE FROM checks WHERE `user`='aimuser'");
 			bot.Aim.Send("IM_IN:aimuser:T:!help");
 			bot.Aim.Send("IM_IN:aimuser:F:<HTML>!checks</HTML>");
-			Assert.Equal("toc_send_im aimuser You currently have no checks registered with me.", bot.Aim.Expect("toc_send_im"));
+			Assert.Equal("toc_send_im aimuser You currently have no checks registered with me.", bot.Aim.Expect("toc_send_im aimuser"));
 			bot.Aim.Send("IM_IN:aimuser:F:!help");
-			Assert.StartsWith("toc_send_im aimuser Valid commands for me:<br>!addcheck", bot.Aim.Expect("toc_send_im"));
+			Assert.StartsWith("toc_send_im aimuser Valid commands for me:<br>!addcheck", bot.Aim.Expect("toc_send_im aimuser"));
 			bot.Aim.Send("IM_IN:BrilaTia:F:.join #aimchan");
 			bot.Irc.Expect("JOIN #aimchan");
 			bot.Aim.Expect("toc_send_im BrilaTia Joined #aimchan");
