@@ -104,8 +104,6 @@ namespace DotMSN {
 
 		public void Close() {
 			messenger.EndConversation(contact.Mail);
-			if(ContactLeave != null)
-				ContactLeave(this, new ContactEventArgs(contact));
 		}
 
 		internal void Joined() {
