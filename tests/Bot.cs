@@ -46,6 +46,21 @@ namespace WelteVio.Tests {
 			}
 		}
 
+		// the hub restarts its listener after each accept, which resets a connection waiting in its backlog:
+		// connect again until the greeting comes
+		public static Peer Hub() {
+			for(int tries = 0; ; tries++) {
+				Peer p = Connect(1115);
+				try {
+					p.Expect("Please enter your nickname.");
+					return p;
+				} catch(IOException e) when(tries < 20 && (e.InnerException as SocketException)?.SocketErrorCode == SocketError.ConnectionReset) {
+					p.Close();
+					Thread.Sleep(100);
+				}
+			}
+		}
+
 		private Peer Use(TcpClient c) {
 			client = c;
 			client.ReceiveTimeout = 10000;
@@ -182,8 +197,7 @@ namespace WelteVio.Tests {
 		// a hub bot through its login: an eggdrop with a user file, or a custom bot
 		public Peer Eggdrop(string name, string pass, int receives) {
 			File.WriteAllText(UserFile(name), name + ":" + pass + "\n" + receives + "\n");
-			Peer bot = Peer.Connect(1115);
-			bot.Expect("Please enter your nickname.");
+			Peer bot = Peer.Hub();
 			bot.Send(name);
 			bot.Expect("passreq");
 			bot.Send(pass);
@@ -195,8 +209,7 @@ namespace WelteVio.Tests {
 		}
 
 		public Peer Custom(string login) {
-			Peer bot = Peer.Connect(1115);
-			bot.Expect("Please enter your nickname.");
+			Peer bot = Peer.Hub();
 			bot.Send("+OK " + Crypt(login));
 			return bot;
 		}

@@ -16,8 +16,7 @@ namespace WelteVio.Tests {
 			Assert.Equal("po", egg.ReadLine());
 
 			File.WriteAllText(bot.UserFile("egg2"), "egg2:right\n0\n");
-			Peer bad = Peer.Connect(1115);
-			bad.Expect("Please enter your nickname.");
+			Peer bad = Peer.Hub();
 			bad.Send("egg2");
 			bad.Expect("passreq");
 			bad.Send("wrong");

@@ -95,6 +95,9 @@ namespace WelteVio.Tests {
 			bot.Irc.Send(":hal!h@host PRIVMSG WelteVio :!r msn");
 			bot.Irc.Expect("PRIVMSG hal :Reconnecting to MSN.");
 			bot.Msn.Accept().Expect("CHG NLN");
+			// the IRC thread sets main.msnConn once the new connection's constructor returns: wait for it
+			bot.Irc.Send(":hal!h@host PRIVMSG WelteVio :!r msn");
+			bot.Irc.Expect("PRIVMSG hal :I'm already connected to MSN.");
 			Msn("hal@test", "!disconnect irc", "Sorry, as of now my IRC connection cannot be terminated.");
 		}
 
