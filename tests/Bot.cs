@@ -156,10 +156,10 @@ namespace WelteVio.Tests {
 			}
 		}
 
-		public void WaitForLog(string text) {
+		public void WaitForLog(string text, int times = 1) {
 			for(int i = 0; i < 100; i++) {
 				lock(Log) {
-					if(Log.Exists(l => l.Contains(text))) return;
+					if(Log.FindAll(l => l.Contains(text)).Count >= times) return;
 				}
 				Thread.Sleep(100);
 			}

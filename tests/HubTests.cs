@@ -1,5 +1,4 @@
 using System.IO;
-using System.Threading;
 using Xunit;
 
 namespace WelteVio.Tests {
@@ -53,7 +52,8 @@ namespace WelteVio.Tests {
 			sender.Send("c sender A !addpre Relay.Test-GRP TV");
 			Assert.Equal("c WelteVio A !addpre Relay.Test-GRP TV", addpre.ReadLine());
 			sender.Send("c sender A !addpre Relay.Test-GRP TV");
-			Thread.Sleep(600); // the hub reads a bot's lines a quarter of a second apart
+			// the hub reads what has come every quarter of a second and takes one line of it: wait until it has read the second one
+			bot.WaitForLog("[sender] c sender A !addpre Relay.Test-GRP TV", 2);
 			sender.Send("c sender A !sitepre Site.Test-GRP");
 			Assert.Equal("c WelteVio A !sitepre Site.Test-GRP", sitepre.ReadLine());
 
