@@ -242,7 +242,7 @@ namespace DotMSN {
 							Open(contact).Received(parts[3]);
 						}
 					} catch(Exception e) {
-						Console.Error.WriteLine("DotMSN stand-in: event handler threw: " + e.Message);
+						Console.WriteLine("DotMSN stand-in: event handler threw: " + e.Message);
 					}
 				}
 			} catch(IOException) {

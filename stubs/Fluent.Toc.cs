@@ -65,7 +65,7 @@ namespace Fluent.Toc {
 					try {
 						Message(this, new MessageEventArgs(parts[1], parts[3], parts[2] == "T"));
 					} catch(Exception e) {
-						Console.Error.WriteLine("Fluent.Toc stand-in: message handler threw: " + e.Message);
+						Console.WriteLine("Fluent.Toc stand-in: message handler threw: " + e.Message);
 					}
 				}
 			} catch(IOException) {

@@ -46,19 +46,11 @@ namespace WelteVio.Tests {
 			}
 		}
 
-		// the hub restarts its listener after each accept, which resets a connection waiting in its backlog:
-		// connect again until the greeting comes
+		// a new connection to the hub, through its greeting
 		public static Peer Hub() {
-			for(int tries = 0; ; tries++) {
-				Peer p = Connect(1115);
-				try {
-					p.Expect("Please enter your nickname.");
-					return p;
-				} catch(IOException e) when(tries < 20 && (e.InnerException as SocketException)?.SocketErrorCode == SocketError.ConnectionReset) {
-					p.Close();
-					Thread.Sleep(100);
-				}
-			}
+			Peer p = Connect(1115);
+			p.Expect("Please enter your nickname.");
+			return p;
 		}
 
 		private Peer Use(TcpClient c) {
@@ -185,12 +177,12 @@ namespace WelteVio.Tests {
 			}
 		}
 
-		// XOR with the shipped key, as custom hub bots do
+		// XOR with the shipped key, repeated, as custom hub bots do
 		public static string Crypt(string text) {
 			string key = File.ReadAllText(Path.Combine(Src, "key"));
 			StringBuilder sb = new StringBuilder();
 			for(int i = 0; i < text.Length; i++)
-				sb.Append((char)(text[i] ^ key[i]));
+				sb.Append((char)(text[i] ^ key[i % key.Length]));
 			return sb.ToString();
 		}
 

@@ -13,6 +13,8 @@ namespace WelteVio.Tests {
 			bot.Irc.Expect("PRIVMSG #syvinia :egg1 connected from 127.0.0.1. Type: Eggdrop");
 			egg.Send("pi");
 			Assert.Equal("po", egg.ReadLine());
+			bot.WaitForLog("[egg1] pi");
+			lock(bot.Log) Assert.DoesNotContain(bot.Log, l => l.Contains("secret"));
 
 			File.WriteAllText(bot.UserFile("egg2"), "egg2:right\n0\n");
 			Peer bad = Peer.Hub();
@@ -31,6 +33,8 @@ namespace WelteVio.Tests {
 			Peer cust = bot.Custom("cust1:pw1");
 			Assert.Equal("Thank goodness. Screw eggdrops :P", Bot.Decrypt(cust.ReadChunk()));
 			Assert.Equal("cust1:pw1\n0\n", File.ReadAllText(bot.UserFile("cust1")));
+			bot.WaitForLog("[_newconn_] cust1");
+			lock(bot.Log) Assert.DoesNotContain(bot.Log, l => l.Contains("cust1:pw1"));
 
 			Peer again = bot.Custom("cust1:pw1");
 			Assert.True(cust.Closed());
@@ -48,7 +52,16 @@ namespace WelteVio.Tests {
 			Peer addpre = bot.Eggdrop("getsaddpre", "p", 1);
 			Peer sitepre = bot.Eggdrop("getssitepre", "p", 2);
 			Peer sender = bot.Eggdrop("sender", "p", 31);
+			// two bots connecting at once, still logging in while the others announce
+			Peer late = Peer.Connect(1115), later = Peer.Connect(1115);
+			late.Expect("Please enter your nickname.");
+			later.Expect("Please enter your nickname.");
 
+			// no release, then a completed one: neither goes out
+			sender.Send("c sender A !addpre");
+			bot.WaitForLog("[sender] c sender A !addpre");
+			sender.Send("c sender A !addpre Done.Test-GRP TV 1 2 1");
+			bot.WaitForLog("[sender] c sender A !addpre Done.Test-GRP");
 			sender.Send("c sender A !addpre Relay.Test-GRP TV");
 			Assert.Equal("c WelteVio A !addpre Relay.Test-GRP TV", addpre.ReadLine());
 			sender.Send("c sender A !addpre Relay.Test-GRP TV");
@@ -60,6 +73,16 @@ namespace WelteVio.Tests {
 			addpre.Send("pi");
 			Assert.Equal("po", addpre.ReadLine());
 			Assert.Equal(1L, Bot.Sql("SELECT COUNT(*) FROM syvinia WHERE added='Relay.Test-GRP' AND adder='sender'"));
+
+			// lines longer than the key, to and from a custom bot
+			File.WriteAllText(bot.UserFile("custsite"), "custsite:p\n2\n");
+			Peer cust = bot.Custom("custsite:p");
+			Assert.Equal("Thank goodness. Screw eggdrops :P", Bot.Decrypt(cust.ReadChunk()));
+			string rls = "Long." + new string('X', 600) + "-GRP";
+			cust.Send("+OK " + Bot.Crypt("c custsite A !sitepre " + rls));
+			Assert.Equal("c WelteVio A !sitepre " + rls, sitepre.ReadLine());
+			sender.Send("c sender A !sitepre " + rls + "2");
+			Assert.Equal("c WelteVio A !sitepre " + rls + "2", Bot.Decrypt(cust.ReadChunk()));
 		}
 	}
 }

@@ -103,14 +103,22 @@ namespace WelteVio.Tests {
 
 		[Fact]
 		public void UnknownCommandAndGreeting() {
+			// nothing left once the markup is gone: no answer, and the handlers go on
+			Msn("ivy@test", "<b> </b>", null);
+			bot.Aim.Send("IM_IN:ivy:F:<b></b>");
 			Msn("ivy@test", "!nosuchthing", "I didn't quite understand that command...perhaps you need !help");
 			Msn("ivy@test", "hello there", "Hi, I'm weltevio@localhost. For information on how to use me, type !help");
+			bot.Aim.Send("IM_IN:ivy:F:hello there");
+			bot.Aim.Expect("toc_send_im ivy Hi, I'm WelteVio.");
+			bot.WaitForLog("[MSN] [ivy@test] hello there");
+			bot.WaitForLog("[AIM] [ivy] hello there");
+			lock(bot.Log) Assert.DoesNotContain(bot.Log, l => l.Contains("threw"));
 		}
 
 		[Fact]
 		public void BotCommandsOnlyFromTheMsnAdmin() {
 			Msn("mallory@test", ".say #syvinia not me from msn", null);
-			Msn("solbenor", ".say #syvinia hello from msn", "Said to #syvinia: hello from msn");
+			Msn("solbenor@test", ".say #syvinia hello from msn", "Said to #syvinia: hello from msn");
 			Assert.Equal("PRIVMSG #syvinia :hello from msn", bot.Irc.Expect("from msn"));
 		}
 

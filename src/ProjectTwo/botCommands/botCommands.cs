@@ -155,8 +155,8 @@ namespace WelteVio.botCommands {
 						break;
 								
 				} // switch cmd.ToLower
-			} catch (Exception) {
-				if(WelteVio.main.ircConn.isOpen()) WelteVio.main.ircConn.Close();
+			} catch (Exception e) {
+				reply("Sorry, " + cmd + " failed: " + e.Message.Split('\n')[0]);
 			} // try
 		} // processCommand
 	} // class

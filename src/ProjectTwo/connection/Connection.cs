@@ -43,7 +43,7 @@ public abstract class Connection {
 		*/		
 		public void sendString(string format, params object[] arg) {
 			if(!isOpen()) return;
-			string tmp = String.Format(format, arg);
+			string tmp = arg.Length == 0 ? format : String.Format(format, arg);
 			try {
 				ASCIIEncoding encoding = new ASCIIEncoding();
 				byte[] bytes = encoding.GetBytes(tmp);

@@ -56,8 +56,6 @@ namespace WelteVio.connection {
 		#region "AcceptSocket()"
 		public Socket AcceptSocket() {
 			Socket tmp = server.AcceptSocket();
-			server.Stop();
-			server.Start();
 			
 			return tmp;
 		} // AcceptSocket()

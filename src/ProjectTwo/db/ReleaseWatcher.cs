@@ -52,7 +52,7 @@ namespace WelteVio.db {
 			if(results == null) return;
 
 			foreach(ArrayList item in results) {
-				if(Regex.IsMatch(rls.ToLower(), item[1].ToString().Replace(" ",".+").Replace("*",".+").ToLower())) {
+				if(Regex.IsMatch(rls.ToLower(), Regex.Escape(item[1].ToString()).Replace("\\ ",".+").Replace("\\*",".+").ToLower())) {
 					TriggerTypes type = (TriggerTypes)Enum.Parse(typeof(TriggerTypes), item[2].ToString());
 					Messages.SendMsg(item[0].ToString(), "NEW RELEASE you asked to know about: " + rls, type);
 				} // if match

@@ -9,10 +9,10 @@ namespace WelteVio.irc {
             }
             string toSend = null;
 
-            Regex serverMsg = new Regex(@":(?<server>\S+) (?<code>\d{3}) (?<mynick>\S+) (?<msg>.*)");
+            Regex serverMsg = new Regex(@"^:(?<server>\S+) (?<code>\d{3}) (?<mynick>\S+) (?<msg>.*)");
             Regex userMsg = new Regex(@":(?<nick>[^!]+)!(?<user>[^@]+)@(?<host>\S+) (?<cmd>\S+) (?<target>\S+) :(?<arg>.*)");
             Regex serverMsg2 = new Regex(@":(?<nick>[^!]+)!(?<user>[^@]+)@(?<host>\S+) (?<cmd>\S+) :(?<arg>.*)");
-            Regex PING = new Regex(@"PING :(?<arg>.*)");
+            Regex PING = new Regex(@"^PING :(?<arg>.*)");
 
             if (serverMsg.IsMatch(command)) {
                 // Silly carriage returns!

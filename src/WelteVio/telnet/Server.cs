@@ -11,7 +11,7 @@ namespace WelteVio.telnet {
         private int MaxConnections = Convert.ToInt16(WelteVio.main.config.telnetMaxConnections);
         private static int Clients = 0;
         private static string Prefix = "[TELNET]";
-        private static ArrayList Connected = new ArrayList();
+        private static ArrayList Connected = ArrayList.Synchronized(new ArrayList());
         public static string preCmd = WelteVio.main.config.telnetPreCmd;
 
         public Thread serverThread = null;
@@ -116,13 +116,19 @@ namespace WelteVio.telnet {
                                 WelteVio.main.botCmds.processCommand(cmd.Replace(preCmd, ""), cmdArgs, client);
 							}
 						}
-                    } else
+                    } else if(client.ready() && !client.hasData())
+                        break; // readable with nothing to read: the client has gone
+                    else
                         Thread.Sleep(100);
                 }
             } catch (Exception e) {
                 Logger.Log(Prefix, "Client had a boo-boo. dropping: " + e.Message);
-                client.Close();
             }
+            if(Connected.Contains(client)) { // not yet logged out: free its slot
+                Clients--;
+                Connected.Remove(client);
+            }
+            client.Close();
         }
 
         public void Close() {
@@ -133,7 +139,7 @@ namespace WelteVio.telnet {
         }
 
         private void CloseThread() {
-            foreach(Client c in Connected) {
+            foreach(Client c in Connected.ToArray()) {
                 c.sendString("Server has been shut down. Goodbye.");
                 c.Close();
             }
@@ -144,7 +150,7 @@ namespace WelteVio.telnet {
             Logger.Log(Prefix, "Telnet server closed.");
         }
         public static void sendToAll(string msg) {
-            foreach(Client client in Connected) {
+            foreach(Client client in Connected.ToArray()) {
                 if(client.isOpen())
                     client.sendString(msg);
             }

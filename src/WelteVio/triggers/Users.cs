@@ -3,7 +3,7 @@ namespace WelteVio.triggers {
 		public void Execute(string nick, string chan, string args, WelteVio.managers.triggers.TriggerTypes type) {
 			string usersMessage = "";
 
-			foreach(Hub.Client c in main.hub.connected) {
+			foreach(Hub.Client c in main.hub.connected.ToArray()) {
 				if(c.user == null) // still logging in
 					continue;
 				usersMessage += "\n" + c.user.Name + " :: connected since " + c.user.ConnectedSince() + " (" +

@@ -36,7 +36,7 @@ namespace WelteVio.Hub.Users {
 		public void loadUsers() {
 			checkUsrDir();
 			foreach(string file in Directory.GetFiles(userDir))
-				userList.Add(new User(userDir + file));
+				userList.Add(new User(file)); // GetFiles gives the folder with each name
 		} // loadUsers()
 
 		public void saveUsers() {

@@ -59,10 +59,11 @@ namespace WelteVio.db.mysql {
 			if(!isLive()) return 0;
 
 			Connect();
-			int ret = q.runInsertQuery(DbConn, query);
-			Disconnect();
-			
-			return ret;
+			try {
+				return q.runInsertQuery(DbConn, query);
+			} finally {
+				Disconnect();
+			}
 		}
 	}
 }

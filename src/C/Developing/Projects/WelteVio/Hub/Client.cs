@@ -27,7 +27,7 @@ namespace WelteVio.Hub {
 		}
 
 		public void sendString(string format, params object[] arg) {
-			string send = String.Format(format, arg);
+			string send = arg.Length == 0 ? format : String.Format(format, arg);
 			if(this.type == BotTypes.Custom)
 				send = main.crypt.Enc.EncryptString(send);
 			send += "\n";
@@ -79,7 +79,8 @@ namespace WelteVio.Hub {
 					
 					pending = WelteVio.irc.MircCodes.StripTextCodes(pending);
 
-					Logger.Log("[BOTHUB]", "["+((this.user==null?"_newconn_":this.user.Name)) + "] " + pending);
+					// a login line carries the password: log the name only
+					Logger.Log("[BOTHUB]", "["+((this.user==null?"_newconn_":this.user.Name)) + "] " + (this.state == BotStates.Username ? "(password)" : this.state == BotStates.Connecting ? pending.Split(':')[0] : pending));
 					switch(this.state) {
 						case BotStates.Connecting:
 						{
@@ -188,7 +189,7 @@ namespace WelteVio.Hub {
 			bool ret = false;
 			try {
 				// search through the client list
-				foreach(Client cli in main.hub.connected) {
+				foreach(Client cli in main.hub.connected.ToArray()) {
 					if(cli != null && cli.user != null) {
 						if(cli.user.Name == user && cli != this) {
 							if(kick)

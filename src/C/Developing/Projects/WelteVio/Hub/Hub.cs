@@ -16,9 +16,9 @@ namespace WelteVio.Hub {
 		private bool exit=false;
 		private string Prefix = "[BOTHUB]";
 		
-		private Queue History = new Queue();
+		private Queue History = Queue.Synchronized(new Queue());
 	
-		public ArrayList connected = new ArrayList();
+		public ArrayList connected = ArrayList.Synchronized(new ArrayList());
 
 		public Hub() {
 			Logger.Log(Prefix, "Starting server...");
@@ -44,9 +44,6 @@ namespace WelteVio.Hub {
 					Thread tmp = new Thread(new ThreadStart(HandleClient));
 					tmp.Name = "Handle things";
 					tmp.Start();
-
-					Server.Stop();
-					Server.Start();
 				}
 				System.Threading.Thread.Sleep(250);
 			}
@@ -81,8 +78,8 @@ namespace WelteVio.Hub {
 		}
 		
 		public bool MsgOnly(string user, string msg) {
-			foreach(Client c in connected) {
-				if(c != null && c.user.Name.ToLower() == user.ToLower()) {
+			foreach(Client c in connected.ToArray()) {
+				if(c != null && c.user != null && c.user.Name.ToLower() == user.ToLower()) {
 					c.sendString(msg);
 					return true;
 				}
@@ -106,6 +103,7 @@ namespace WelteVio.Hub {
 				cmdSpot = 0;
 			}
 			string cmd = msg.Substring(cmdSpot, msg.IndexOf(" ")==-1?msg.Length - cmdSpot:msg.IndexOf(" ") - cmdSpot);
+			string fullMsg = msg; // addpre keeps three words; its completion fields come after them
 
 			if(msg.StartsWith(WelteVio.main.config.preCmd)) {
 				switch(cmd) {
@@ -118,9 +116,12 @@ namespace WelteVio.Hub {
 								break;
 							tmpmsg += s + " ";
 						}
+						if(counter < 3)
+							// no release and section to store
+							return;
 						msg = tmpmsg.Trim();
 
-						foreach(string s in this.History) {
+						foreach(string s in this.History.ToArray()) {
 							if(s == msg)
 								// already in history
 								return;
@@ -138,8 +139,8 @@ namespace WelteVio.Hub {
 				}
 			}
 
-			foreach(Client c in connected) {
-				if(except == null || c != except) {
+			foreach(Client c in connected.ToArray()) {
+				if((except == null || c != except) && c.user != null) {
 					shouldMsg = false;
 
 				if(msg.StartsWith(WelteVio.main.config.preCmd)) {
@@ -149,7 +150,7 @@ namespace WelteVio.Hub {
 								int counter=0;
 								if(c.user.CanReceive(Receives.Addpre))
 									shouldMsg = true;
-								foreach(string s in msg.Split(' ')) {
+								foreach(string s in fullMsg.Split(' ')) {
 									counter++;
 									if(counter <= 3)
 										res += s + " ";
@@ -207,7 +208,7 @@ namespace WelteVio.Hub {
 
 		public void Close() {
 			this.exit = true;
-			foreach(Client c in this.connected) {
+			foreach(Client c in this.connected.ToArray()) {
 				c.Close();
 			}
 			this.Server.Stop();

@@ -55,7 +55,7 @@ namespace WelteVio.irc {
 		public void sendString(string format, params object[] arg) {
 			if(!isOpen())
 				return;
-			string send = String.Format(format, arg);
+			string send = arg.Length == 0 ? format : String.Format(format, arg);
 			try {
 				System.Text.ASCIIEncoding enc = new System.Text.ASCIIEncoding();
 				byte[] data = enc.GetBytes(send + "\r\n");

@@ -22,6 +22,8 @@ namespace WelteVio.im.aim {
 				return;
 			
 			string msg = System.Text.RegularExpressions.Regex.Replace(e.Message.Trim(), @"<[^>]+>", "").Trim();
+			if(msg.Length == 0)
+				return;
 			string cmd = msg[0].ToString();
 			string sender2 = e.From.Trim();
 

@@ -9,6 +9,8 @@ namespace WelteVio.im.msn {
 	public class MessageHandler {
 		public void MessageReceived(Conversation sender, MessageEventArgs e) {
 			string msg = System.Text.RegularExpressions.Regex.Replace(e.Message.Text.Trim(), @"<[^>]+>", "").Trim();
+			if(msg.Length == 0)
+				return;
 			string cmd = msg[0].ToString();
 			string sender2 = e.Sender.Mail.Trim();
 
@@ -27,7 +29,7 @@ namespace WelteVio.im.msn {
 						sender.SendMessage("I didn't quite understand that command...perhaps you need " + this.preCmd + "help");
 				}
 			} else if(cmd == WelteVio.telnet.Server.preCmd) {
-				if(sender2.ToLower() != "solbenor")
+				if(sender2.ToLower().Split('@')[0] != "solbenor")
 					return;
 				WelteVio.main.botCmds.processCommand(trigger, (msg.IndexOf(" ") != -1 ? msg.Substring(msg.IndexOf(" ")+1).Split(' ') : new string[0]), sender, e.Sender.Name.Trim());
 				Logger.Log(Msn.Prefix, "processing bot cmd: " + trigger + " " + (msg.IndexOf(" ")==-1?"":msg.Substring(msg.IndexOf(" ")+1)));
