@@ -57,9 +57,11 @@ namespace WelteVio.Tests {
 			late.Expect("Please enter your nickname.");
 			later.Expect("Please enter your nickname.");
 
-			// no release, then a completed one: neither goes out
+			// no release, no section (a space after the release), then a completed one: none goes out
 			sender.Send("c sender A !addpre");
 			bot.WaitForLog("[sender] c sender A !addpre");
+			sender.Send("c sender A !addpre Half.Test-GRP ");
+			bot.WaitForLog("[sender] c sender A !addpre Half.Test-GRP");
 			sender.Send("c sender A !addpre Done.Test-GRP TV 1 2 1");
 			bot.WaitForLog("[sender] c sender A !addpre Done.Test-GRP");
 			sender.Send("c sender A !addpre Relay.Test-GRP TV");

@@ -116,10 +116,10 @@ namespace WelteVio.Hub {
 								break;
 							tmpmsg += s + " ";
 						}
-						if(counter < 3)
+						msg = tmpmsg.Trim();
+						if(msg.Split(' ').Length < 3)
 							// no release and section to store
 							return;
-						msg = tmpmsg.Trim();
 
 						foreach(string s in this.History.ToArray()) {
 							if(s == msg)
