@@ -25,7 +25,7 @@ namespace WelteVio.im.aim {
 			if(msg.Length == 0)
 				return;
 			string cmd = msg[0].ToString();
-			string sender2 = e.From.Trim();
+			string from = e.From.Trim();
 
 			Logger.Log(Aim.Prefix, "[" + e.From + "] " + msg);
 			string trigger, data;
@@ -38,13 +38,13 @@ namespace WelteVio.im.aim {
 			}
 
 			if(cmd == this.preCmd) {
-				if(!WelteVio.main.triggerManager.call(trigger, sender2, data, WelteVio.managers.triggers.TriggerTypes.Aim)) {
-						_tc.Send(sender2, "I didn't quite understand that command...perhaps you need " + this.preCmd + "help");
+				if(!WelteVio.main.triggerManager.call(trigger, from, data, WelteVio.managers.triggers.TriggerTypes.Aim)) {
+						_tc.Send(from, "I didn't quite understand that command...perhaps you need " + this.preCmd + "help");
 				}
 			} else if(cmd == WelteVio.telnet.Server.preCmd) {
 				if(e.From != "BrilaTia")
 					return;
-				WelteVio.main.botCmds.processCommand(trigger, (msg.IndexOf(" ") != -1 ? msg.Substring(msg.IndexOf(" ")+1).Split(' ') : new string[0]), this._tc, sender2);
+				WelteVio.main.botCmds.processCommand(trigger, (msg.IndexOf(" ") != -1 ? msg.Substring(msg.IndexOf(" ")+1).Split(' ') : new string[0]), this._tc, from);
 				Logger.Log(Aim.Prefix, "processing bot cmd: " + trigger + " " + (msg.IndexOf(" ")==-1?"":msg.Substring(msg.IndexOf(" ")+1)));
 			} else {
 				// not a pre command and not a telnet command. what to do?

@@ -12,9 +12,9 @@ namespace WelteVio.im.msn {
 			if(msg.Length == 0)
 				return;
 			string cmd = msg[0].ToString();
-			string sender2 = e.Sender.Mail.Trim();
+			string from = e.Sender.Mail.Trim();
 
-			Logger.Log(Msn.Prefix, "[" + sender2 + "] " + msg);
+			Logger.Log(Msn.Prefix, "[" + from + "] " + msg);
 			string trigger, data;
 			if(msg.IndexOf(" ") == -1) {
 				trigger = msg.Substring(1, msg.Length-1);
@@ -25,11 +25,11 @@ namespace WelteVio.im.msn {
 			}
 
 			if(cmd == this.preCmd) {
-				if(!WelteVio.main.triggerManager.call(trigger, sender2, data, WelteVio.managers.triggers.TriggerTypes.Msn)) {
+				if(!WelteVio.main.triggerManager.call(trigger, from, data, WelteVio.managers.triggers.TriggerTypes.Msn)) {
 						sender.SendMessage("I didn't quite understand that command...perhaps you need " + this.preCmd + "help");
 				}
 			} else if(cmd == WelteVio.telnet.Server.preCmd) {
-				if(sender2.ToLower().Split('@')[0] != "solbenor")
+				if(from.ToLower().Split('@')[0] != "solbenor")
 					return;
 				WelteVio.main.botCmds.processCommand(trigger, (msg.IndexOf(" ") != -1 ? msg.Substring(msg.IndexOf(" ")+1).Split(' ') : new string[0]), sender, e.Sender.Name.Trim());
 				Logger.Log(Msn.Prefix, "processing bot cmd: " + trigger + " " + (msg.IndexOf(" ")==-1?"":msg.Substring(msg.IndexOf(" ")+1)));
