@@ -32,12 +32,12 @@ namespace WelteVio.Hub {
 			Logger.Log(Prefix, "Started on " + Server.LocalEndpoint.ToString() + ".");
 
 			// check for new Hube clients
-			this.hubThread = new Thread(new ThreadStart(DoMyThing));
+			this.hubThread = new Thread(new ThreadStart(AcceptClients));
 			this.hubThread.Name = "Hub main controller thread";
 			this.hubThread.Start();
 		}
 
-		public void DoMyThing() {
+		public void AcceptClients() {
 			while(!this.exit) {
 				if(Server.Pending() && this.tmpClient == null) {
 					this.tmpClient = Server.AcceptSocket();
