@@ -63,7 +63,7 @@ namespace WelteVio.Hub {
 			}
 
 			try {
-				WelteVio.irc.Messages.sendToChan("#syvinia", "{0} disconnected/timed out", hc.user.Name);
+				WelteVio.irc.Messages.sendToChan(main.config.channel1, "{0} disconnected/timed out", hc.user.Name);
 			} catch(Exception) {
 			}
 
