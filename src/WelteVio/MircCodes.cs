@@ -11,8 +11,7 @@ namespace WelteVio.irc {
         public static string Underline = Convert.ToChar(31).ToString();
 
         public static string StripTextCodes(string victim) {
-            string foo = Regex.Replace(victim, Color + @"[0-9]{1,2}", "").Replace(Color, "").Replace(Bold, "").Replace(Reset, "").Replace(Reverse, "").Replace(Underline, "");
-            return foo;
+            return Regex.Replace(victim, Color + @"[0-9]{1,2}", "").Replace(Color, "").Replace(Bold, "").Replace(Reset, "").Replace(Reverse, "").Replace(Underline, "");
         }
     }
 }

@@ -55,9 +55,7 @@ namespace WelteVio.connection {
 	
 		#region "AcceptSocket()"
 		public Socket AcceptSocket() {
-			Socket tmp = server.AcceptSocket();
-			
-			return tmp;
+			return server.AcceptSocket();
 		} // AcceptSocket()
 		#endregion
 	

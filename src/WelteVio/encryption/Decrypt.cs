@@ -16,7 +16,7 @@ namespace WelteVio.encryption {
 			string newStr = "";
 
 			for(int loc = 4; loc < encrypted.Length; loc++) {
-				newStr += (char)((int)encrypted[loc] ^ (int)key[(loc-4) % key.Length]);
+				newStr += (char)(encrypted[loc] ^ key[(loc-4) % key.Length]);
 			} // for
 
 			return newStr;

@@ -12,7 +12,7 @@ namespace WelteVio.encryption {
 			string newStr = "+OK ";
 
 			for(int loc = 0; loc < str.Length; loc++) {
-				newStr += (char)((int)str[loc] ^ (int)key[loc % key.Length]);
+				newStr += (char)(str[loc] ^ key[loc % key.Length]);
 			} // for
 
 			return newStr;

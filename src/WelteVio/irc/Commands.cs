@@ -11,7 +11,6 @@ namespace WelteVio.irc {
 
             Regex serverMsg = new Regex(@"^:(?<server>\S+) (?<code>\d{3}) (?<mynick>\S+) (?<msg>.*)");
             Regex userMsg = new Regex(@":(?<nick>[^!]+)!(?<user>[^@]+)@(?<host>\S+) (?<cmd>\S+) (?<target>\S+) :(?<arg>.*)");
-            Regex serverMsg2 = new Regex(@":(?<nick>[^!]+)!(?<user>[^@]+)@(?<host>\S+) (?<cmd>\S+) :(?<arg>.*)");
             Regex PING = new Regex(@"^PING :(?<arg>.*)");
 
             if (serverMsg.IsMatch(command)) {

@@ -61,7 +61,7 @@ namespace WelteVio.Hub.Users {
 			if(receives == 0) return "None";
 			string ret = "";
 			foreach(int val in Enum.GetValues(typeof(Receives))) {
-				if((receives & (int)val) > 0) ret += " " + Enum.GetName(typeof(Receives), val);
+				if((receives & val) > 0) ret += " " + Enum.GetName(typeof(Receives), val);
 			} // foreach
 			
 			return ret;

@@ -48,7 +48,7 @@ namespace WelteVio.im.aim {
 				Logger.Log(Aim.Prefix, "processing bot cmd: " + trigger + " " + (msg.IndexOf(" ")==-1?"":msg.Substring(msg.IndexOf(" ")+1)));
 			} else {
 				// not a pre command and not a telnet command. what to do?
-				_tc.Send(e.From.ToString().Trim(), "Hi, I'm " + this._tc.ScreenName + ". For information on how to use me, type " + this.preCmd + "help");
+				_tc.Send(e.From.Trim(), "Hi, I'm " + this._tc.ScreenName + ". For information on how to use me, type " + this.preCmd + "help");
 			}
 		}
 	}

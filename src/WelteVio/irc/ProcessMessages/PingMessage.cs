@@ -4,8 +4,7 @@ namespace WelteVio.irc.ProcessMessages
 	{
 		public static string receiveMessage(string arg)
 		{
-			string pong = "PONG :" + arg;
-			return pong;
+			return "PONG :" + arg;
 		}
 	}
 }
